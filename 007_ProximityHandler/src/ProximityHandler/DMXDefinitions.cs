@@ -1,0 +1,11 @@
+namespace ProximityHandler
+{
+    class DMXDefinitions
+    {
+        public static int HANDLE_READY;
+
+        public DMXDefinitions()
+        {
+        }
+    }
+}

@@ -1,0 +1,266 @@
+using FTD2XX_NET;
+using LogHandler;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace ProximityHandler.ProxOutputters
+{
+    public class ProxOutputter
+    {
+        private const int startBytes = 0xAA55;
+        private const int SIZE = 30;
+        static readonly object locker = new object();
+
+        bool Initiated = false;
+
+        public string Serial { get; set; }
+
+        FTDI ftdi = new FTDI();
+        ProxSettings s;
+
+        List<int> lastProxRead = new List<int>();
+
+        Thread autoProxing;
+
+        public ProxOutputter(ProxSettings _s, string _serial)
+        {
+            s = _s;
+            Serial = _serial;
+
+            FTDI.FT_STATUS status = 0;
+            try
+            {
+                if (Serial != null)
+                {
+                    ftdi.Close();
+
+                    status = ftdi.OpenBySerialNumber(Serial);
+
+                    status = ftdi.SetBaudRate(s.BaudRate);
+
+                    //Set data characteristics - Data bits, Stop bits,Parity
+                    status = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
+
+                    //Set flow control
+                    status = ftdi.SetFlowControl(s.FlowControl, 0x0, 0x0);
+                    status = ftdi.SetLatency(s.Latency);
+                    status = ftdi.SetRTS(s.RTS);
+                    status = ftdi.SetDTR(s.DTR);
+                    status = ftdi.SetTimeouts(s.Timeout, s.Timeout);
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorLog.Instance.Log("ProxOutputter: " + e);
+            }
+
+            Initiated = status == FTDI.FT_STATUS.FT_OK;
+
+            if (Initiated)
+            {
+                autoProxing = new Thread(AutoProx);
+                autoProxing.IsBackground = true;
+                autoProxing.Priority = ThreadPriority.BelowNormal;
+                autoProxing.Start();
+            }
+        }
+
+        byte LoByte(int wParam)
+        {
+            return (byte)(wParam & 0x00ff);
+        }
+
+        byte HiByte(int wParam)
+        {
+            return (byte)((wParam / 256) & 0x00ff);
+        }
+
+        public int LastProxRead
+        {
+            get { if (lastProxRead.Count == 0)
+                    return 0;
+                double t = 0;
+                for (int i = 0; i < lastProxRead.Count; i++)
+                    t += lastProxRead[i];
+                return (int)(t / lastProxRead.Count);
+            }
+            set
+            {
+                lastProxRead.Add(value);
+                if (lastProxRead.Count > SIZE)
+                {
+                    lastProxRead.Remove(lastProxRead.First());
+                }
+            }
+        }
+        
+        private void AutoProx()
+        {
+            int msec = 4; //5000rpm/25hz -> 60rpm screen refresh, twice is good for measuring
+            
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
+
+            while (true)
+            {
+                try
+                {
+                    object result = RequestADC(2, 100);
+                    if (result is int)
+                        LastProxRead = (int)result;
+                }
+                catch (Exception e)
+                {
+                    ErrorLog.Instance.Log("ProxOutputter AutoProx: " + e);
+                }
+
+                while (sw.Elapsed.TotalMilliseconds < msec)
+                    Thread.Sleep(1);
+
+                sw.Restart();
+            }
+        }
+
+        public object RequestADC(byte id = 2, double timeout = 100)
+        {
+            try
+            {
+                BreakSequence();
+
+                uint byteWritten = 0;
+
+                byte[] buffer = new byte[16];
+
+                lock (locker)
+                {
+                    //send request
+                    buffer[0] = 0x55;
+                    buffer[1] = 0xAA;
+                    buffer[2] = 0x0C;
+                    buffer[3] = 0x00;
+                    buffer[4] = 0x10;
+                    buffer[5] = 0x00;
+                    buffer[6] = 0x07;
+                    buffer[7] = 0x00;
+                    buffer[8] = 0x00;
+                    buffer[9] = 0x00;
+                    buffer[10] = 0x00;
+                    buffer[11] = 0x00;
+                    buffer[12] = 0x28;
+                    buffer[13] = 0x00;
+                    buffer[14] = id;
+                    buffer[15] = 0x00;
+
+                    ftdi.Write(buffer, buffer.Count(), ref byteWritten);
+                }
+
+                //get it
+                if (byteWritten == buffer.Count())
+                    return (object)Receive(timeout);
+            }
+            catch (Exception e)
+            {
+                ErrorLog.Instance.Log("ProxOutputter RequestADC: " + e);
+            }
+
+            return null;
+        }
+
+        private object Receive(double timeout = 100)
+        {
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
+            Stopwatch pace = new Stopwatch();
+            pace.Start();
+            do
+            {
+                try
+                {
+                    lock (locker)
+                    {
+                        byte[] buffer = new byte[1];
+                        uint n = 0;
+                        ftdi.Read(buffer, (uint)buffer.Length, ref n);
+
+                        if (buffer[0] == 0x55)
+                        {
+                            ftdi.Read(buffer, (uint)buffer.Length, ref n);
+                            if (buffer[0] == 0xAA)
+                            {
+                                byte[] head = new byte[10];
+                                ftdi.Read(head, (uint)head.Length, ref n);
+
+                                n = 0;
+                                byte[] data = new byte[(head[3] << 8) + head[2] - ((head[1] << 8) + head[0])];
+
+                                for (int i = 0; i < data.Length; i++)
+                                {
+                                    byte[] b = new byte[1];
+                                    ftdi.Read(b, (uint)b.Length, ref n);
+                                    data[i] = b[0];
+                                }
+                                
+                                if (((head[5] << 8) + head[4]) == 0xff)
+                                {
+                                    Trace.WriteLine(Encoding.UTF8.GetString(data));
+                                    return null;
+                                }
+                                else if (((head[5] << 8) + head[4]) == 7)
+                                {
+                                    ushort status = (ushort)((data[1] << 8) + data[0]);
+                                    ushort value = (ushort)((data[7] << 8) + data[6]);
+
+                                    return (int)value;
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    ErrorLog.Instance.Log("ProxOutputter Receive: " + e);
+                }
+
+                while (pace.Elapsed.TotalMilliseconds < 5)
+                    Thread.Sleep(1);
+
+                pace.Restart();
+            }
+            while (sw.Elapsed.TotalMilliseconds < timeout);
+            return null;
+        }
+
+        private void BreakSequence()
+        {
+            Stopwatch sw = new Stopwatch();
+            uint n = 0;
+            byte[] b = new byte[1] { 0x00 };
+
+            try
+            {
+                lock (locker)
+                {
+                    ftdi.Purge((uint)s.Purge);
+
+                    ftdi.SetBaudRate(s.BaudBreakRate);
+                    ftdi.Write(b, 1, ref n);
+
+                    sw.Start();
+                    do
+                    { }while(sw.Elapsed.TotalMilliseconds < 0.4);
+                    sw.Stop();
+
+                    ftdi.SetBaudRate(s.BaudRate);
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorLog.Instance.Log("ProxOutputter BreakSequence: " + e);
+            }
+        }
+    }
+}
