@@ -1,0 +1,9 @@
+namespace Model
+{
+    /// <summary>
+    /// Marks the outputs of sensor devices.
+    /// </summary>
+    public interface Sensor
+    {
+    }
+}
