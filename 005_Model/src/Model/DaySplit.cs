@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using GalaSoft.MvvmLight.Messaging;
-using Acn;
 
 namespace Model
 {

@@ -2,7 +2,6 @@ using System;
 using GalaSoft.MvvmLight;
 using System.Runtime.Serialization;
 using GalaSoft.MvvmLight.Command;
-using Acn;
 using System.Reflection;
 
 namespace Model

@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight;
 using System.Runtime.Serialization;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Acn;
 
 namespace Model
 {

@@ -116,7 +116,7 @@ namespace SelneTra.Converters
                 }
                 else if (value[0] is Device && value[1] is iDay && value.Length == 4)
                 {
-                    if (value[3] is Device && ((Device)value[3]).Type == DeviceType.Sensor)//Sensor Output
+                    if (value[3] is Device && ((Device)value[3]).Type == DeviceType.ProxSensor)//Sensor Output
                     {
                         Output output = ((iDay)value[1]).Outputs.FirstOrDefault(o => o.DeviceRef.Equals(((Device)value[3]).ID));
                         if (output != null)

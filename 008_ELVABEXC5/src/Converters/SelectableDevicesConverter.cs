@@ -16,7 +16,7 @@ namespace SelneTra.Converters
             {
                 if (value is ObservableCollection<Device>)
                 {
-                    return (value as ObservableCollection<Device>).Where(d => d.DmxAddress > 0 && (d.Type == DeviceType.Light || d.Type == DeviceType.SmartLight));
+                    return (value as ObservableCollection<Device>).Where(d => d.DmxAddress > 0 && (d.Type == DeviceType.RGB || d.Type == DeviceType.White));
                 }
             }
             catch (Exception ex)

@@ -5,11 +5,9 @@ using System.Windows;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using Acn;
 using GalaSoft.MvvmLight.Messaging;
 using System.IO;
 using System.Windows.Markup;
-using Acn.EnumTypes;
 
 namespace Model
 {

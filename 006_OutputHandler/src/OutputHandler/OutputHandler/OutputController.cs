@@ -120,7 +120,7 @@ namespace OutputHandler {
                 List<string> outputs = new List<string>();
                 List<OutputStruct> outputstructs = new List<OutputStruct>();
                 try {
-                    var uniList = CurShop.DeviceCollection.Where(d => d.Type == DeviceType.Light || d.Type == DeviceType.Fan).Select(s => s.Universe).Distinct();
+                    var uniList = CurShop.DeviceCollection.Where(d => d.Type == DeviceType.RGB || d.Type == DeviceType.White).Select(s => s.Universe).Distinct();
                     foreach (byte uni in uniList) {
                         byte[] output = OutputGenerator(uni);
                         outputstructs.Add(new OutputStruct() { Universe = uni, output = output });
@@ -167,7 +167,7 @@ namespace OutputHandler {
 
             if (CurShop.DeviceCollection.Count > 0) {
                 try {
-                    var devs = (CurShop.DeviceCollection.Where(d => (d.Type == DeviceType.Fan || d.Type == DeviceType.Light) && d.Universe == universe && d.DmxAddress > 0));
+                    var devs = (CurShop.DeviceCollection.Where(d => (d.Type == DeviceType.White || d.Type == DeviceType.RGB) && d.Universe == universe && d.DmxAddress > 0));
                     if (devs.Count() == 0) {
                         CurSettings.LastDay = day;
                         return output;
@@ -301,11 +301,11 @@ namespace OutputHandler {
 
             try
             {
-                foreach (var sensor in CurShop.DeviceCollection.Where(d => d.Type == DeviceType.Proximity || d.Type == DeviceType.QR))
+                foreach (var sensor in CurShop.DeviceCollection.Where(d => d.Type == DeviceType.ProxSensor || d.Type == DeviceType.QRSensor))
                 {
                     try
                     {
-                        if (sensor.Type == DeviceType.QR)
+                        if (sensor.Type == DeviceType.QRSensor)
                         {
                             OutputQRSensor sensorOut = null;
                             if (day.LocalOutputs.Count(o => o.DeviceRef.Equals(sensor.ID) && o.Enabled) <= 0)
@@ -449,7 +449,7 @@ namespace OutputHandler {
                                 }
                             }
                         }
-                        else if (sensor.Type == DeviceType.Proximity)
+                        else if (sensor.Type == DeviceType.ProxSensor)
                         {
                             if (!String.IsNullOrEmpty(sensor.Serial))
                             {
@@ -654,7 +654,7 @@ namespace OutputHandler {
                     DaySplit ds = GetTimePeriod();
                     iDay day = CheckIfGrouped(ds);
 
-                    List<Device> qrSensors = CurSettings.CurrentShop.DeviceCollection.Where(d => d.Type == DeviceType.QR).ToList();
+                    List<Device> qrSensors = CurSettings.CurrentShop.DeviceCollection.Where(d => d.Type == DeviceType.QRSensor).ToList();
 
                     DBController.Instance.SyncSensors(qrSensors);
                     if (qrSensors.Count > 0)

@@ -92,7 +92,7 @@ namespace SelneTra.ViewModel
                 this, 
                 m =>
                     {
-                        if (m.Content == Messages.SettingsChanged)
+                        if (m.Content == Messages.SyncLocalDevices)
                         {
                             this.SyncOutputs();
                         }
@@ -112,7 +112,7 @@ namespace SelneTra.ViewModel
         /// <summary>
         ///     Gets the OutputController setup command.
         /// </summary>
-        public RelayCommand Setup => new RelayCommand(() => { Messenger.Default.Send(new GenericMessage<Messages>(Messages.Setup)); });
+        public RelayCommand Setup => new RelayCommand(() => { Messenger.Default.Send(new GenericMessage<Messages>(Messages.SetupWindow)); });
 
         /// <summary>
         /// Gets the set output command.
@@ -354,13 +354,13 @@ namespace SelneTra.ViewModel
 
                         switch (value.Type)
                         {
-                            case DeviceType.ProximitySensor:
+                            case DeviceType.ProxSensor:
                                 this.OutputSettingsContent = this._proximitySensor;
                                 break;
                             case DeviceType.QRSensor:
                                 this.OutputSettingsContent = this._qrSensor;
                                 break;
-                            case DeviceType.RGBW:
+                            case DeviceType.RGB:
                                 this.OutputSettingsContent = this._rgbw;
                                 break;
                             case DeviceType.White:
@@ -631,7 +631,7 @@ namespace SelneTra.ViewModel
                     ErrorLog.Instance.Log("OutputSetupViewModel NextDevice: " + ex);
                 }
 
-                Messenger.Default.Send(new GenericMessage<Messages>(Messages.DoNextDevice));
+                Messenger.Default.Send(new GenericMessage<Messages>(Messages.UpdateList));
             });
 
         /// <summary>

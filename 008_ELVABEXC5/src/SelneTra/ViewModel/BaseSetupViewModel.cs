@@ -56,7 +56,7 @@ namespace SelneTra.ViewModel.Setup
                                 {
                                         CurSettings.CurrentShop = new Shop();
                                         CurSettings.CurrentShop.InitData();
-                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.SendUpdateGraphs));
+                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.UpdateAreas));
                                 }
                                 break;
 
@@ -111,7 +111,7 @@ namespace SelneTra.ViewModel.Setup
 
                                         BinarySerializer.Instance.Serialize<LastShopPath>(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/ELVABEX/ELVABEX C5/Settings/", "Settings.c5sgms", Settings.Instance.LastShopPath);
 
-                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.SendUpdateGraphs));
+                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.UpdateAreas));
                                     }
                                 }
                                 break;
@@ -147,7 +147,7 @@ namespace SelneTra.ViewModel.Setup
 
                             case "Delete":
                                 CurSettings.CurrentShop.AreaCollection.Remove(SelectedArea);
-                                Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.SendUpdateGraphs));
+                                Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.UpdateAreas));
                                 break;
                         }
                     }

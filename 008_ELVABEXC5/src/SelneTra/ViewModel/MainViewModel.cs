@@ -81,7 +81,7 @@ namespace SelneTra.ViewModel
 
             Messenger.Default.Register<GenericMessage<Messages>>(this, (m) =>
             {
-                if(m.Content.Equals(Messages.ShowDefault))
+                if(m.Content.Equals(Messages.MainWindow))
                 {
                     try
                     {
@@ -92,7 +92,7 @@ namespace SelneTra.ViewModel
                         LogHandler.ErrorLog.Instance.Log("MainViewModel Messenger:" + ex, false);
                     }
                 }
-                else if (m.Content.Equals(Messages.ShowSetup))
+                else if (m.Content.Equals(Messages.SetupWindow))
                 {
                     MainContent = setupViewModel;
                 }

@@ -61,7 +61,7 @@ namespace SelneTra.ViewModel
                                             }
                                         }
 
-                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.ShowDefault));
+                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.MainWindow));
                                     }
 
                                     SetupContent = baseViewModels[(baseViewModels.IndexOf(setupContent) + 1) % baseViewModels.Count];
@@ -71,7 +71,7 @@ namespace SelneTra.ViewModel
                                 {
                                     if(baseViewModels.IndexOf(setupContent) == 0)
                                     {
-                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.ShowDefault));
+                                        Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.MainWindow));
                                         break;
                                     }
                                     SetupContent = baseViewModels[baseViewModels.IndexOf(setupContent) - 1];
@@ -314,7 +314,7 @@ namespace SelneTra.ViewModel
                     switch ((s as Label).Tag)
                     {
                         case -1:
-                            Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.ShowDefault));
+                            Messenger.Default.Send<GenericMessage<Messages>>(new GenericMessage<Messages>(Messages.MainWindow));
                             SetupContent = baseSetupViewModel;
                             break;
                         case 0:

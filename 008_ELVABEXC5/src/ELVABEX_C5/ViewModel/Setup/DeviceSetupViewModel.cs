@@ -30,8 +30,10 @@ namespace SelneTra.ViewModel.Setup
             {
                 return new List<DeviceType>
                 {
-                    DeviceType.DMX,
-                    DeviceType.Proximity
+                    DeviceType.RGB,
+                    DeviceType.White,
+                    DeviceType.ProxSensor,
+                    DeviceType.QRSensor
                 };
             }
         }
@@ -653,7 +655,7 @@ namespace SelneTra.ViewModel.Setup
                         CurShop.DeviceCollection
                             .Where(
                                 d =>
-                                    (d.Type == DeviceType.DMX || d.Type == DeviceType.Proximity) &&
+                                    (d.Type == DeviceType.RGB || d.Type == DeviceType.White || d.Type == DeviceType.ProxSensor) &&
                                     d.Universe != SelectedUniverse)
                             .Select(s => s.Universe).Distinct();
 

@@ -216,7 +216,7 @@ namespace SelneTra.PartialView.Customs
         {
             InitializeComponent();
 
-            Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.GenericMessage<Messages>>(this, m => { if (m.Content.Equals(Messages.Areas)) OnLoaded(null, null); });
+            Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.GenericMessage<Messages>>(this, m => { if (m.Content.Equals(Messages.UpdateAreas)) OnLoaded(null, null); });
         }
 
         private void OnPreviewMRBD(object sender, MouseButtonEventArgs e)

@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using LogHandler;
 using Model;
 using SelneTra.PartialView.Outputs;
-using SelneTra.Popup;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -350,7 +349,7 @@ namespace SelneTra.ViewModel.Setup
                         ErrorLog.Instance.Log("OutputSetupViewModel NextDevice: " + _ex);
                     }
 
-                    Messenger.Default.Send(new GenericMessage<Messages>(Messages.SavePAC));
+                    Messenger.Default.Send(new GenericMessage<Messages>(Messages.UpdateList));
                 });
             }
         }
@@ -895,7 +894,7 @@ namespace SelneTra.ViewModel.Setup
 
                         switch (value.Type)
                         {
-                            case DeviceType.RGBW:
+                            case DeviceType.RGB:
                                 OutputSettingsContent = _rgbw;
                                 break;
                             case DeviceType.White:
@@ -904,7 +903,7 @@ namespace SelneTra.ViewModel.Setup
                             case DeviceType.QRSensor:
                                 OutputSettingsContent = _qrSensor;
                                 break;
-                            case DeviceType.ProximitySensor:
+                            case DeviceType.ProxSensor:
                                 OutputSettingsContent = _proximitySensor;
                                 break;
                             default: break;
@@ -1051,7 +1050,7 @@ namespace SelneTra.ViewModel.Setup
                 {
                     switch (value.Type)
                     {
-                        case DeviceType.RGBW:
+                        case DeviceType.RGB:
                             OutputSensorSettingsContent = _SensorRGBW;
                             break;
                         case DeviceType.White:
@@ -1362,7 +1361,7 @@ namespace SelneTra.ViewModel.Setup
             Init();
             Messenger.Default.Register<GenericMessage<Messages>>(this, (m) =>
             {
-                if (m.Content == Messages.ColorCycleChanged)
+                if (m.Content == Messages.SyncSelectedDevices)
                 {
                     if (SelectedOutput != null)
                     {
