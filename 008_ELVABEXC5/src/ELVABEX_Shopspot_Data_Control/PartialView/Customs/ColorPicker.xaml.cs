@@ -22,11 +22,11 @@ namespace SelneTra.PartialView.Customs
         }
         private byte MaxValueLow = 255;
 
-        public static readonly DependencyProperty red = DependencyProperty.Register("Red", typeof(byte), typeof(ColorPicker), new PropertyMetadata(null));
+        public static readonly DependencyProperty red = DependencyProperty.Register("Red", typeof(byte), typeof(ColorPicker), new PropertyMetadata((byte)0));
 
-        public static readonly DependencyProperty green = DependencyProperty.Register("Green", typeof(byte), typeof(ColorPicker), new PropertyMetadata(null));
+        public static readonly DependencyProperty green = DependencyProperty.Register("Green", typeof(byte), typeof(ColorPicker), new PropertyMetadata((byte)0));
 
-        public static readonly DependencyProperty blue = DependencyProperty.Register("Blue", typeof(byte), typeof(ColorPicker), new PropertyMetadata(null));
+        public static readonly DependencyProperty blue = DependencyProperty.Register("Blue", typeof(byte), typeof(ColorPicker), new PropertyMetadata((byte)0));
 
         public byte Red
         {
