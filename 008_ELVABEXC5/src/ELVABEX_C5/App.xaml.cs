@@ -1,4 +1,5 @@
 using System.Windows;
+using LogHandler;
 
 namespace SelneTra
 {
@@ -9,6 +10,7 @@ namespace SelneTra
     {
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
+            ErrorLog.Instance.Log("App DispatcherUnhandledException: " + e.Exception, false);
         }
     }
 }
