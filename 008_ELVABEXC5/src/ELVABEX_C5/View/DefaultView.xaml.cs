@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using SelneTra.ViewModel;
 
 namespace SelneTra.View
 {
@@ -11,6 +12,14 @@ namespace SelneTra.View
         public DefaultView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the grid's selection to the view model
+        /// </summary>
+        private void DeviceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DefaultViewModel)?.DeviceSelectionChanged.Execute(e);
         }
     }
 }

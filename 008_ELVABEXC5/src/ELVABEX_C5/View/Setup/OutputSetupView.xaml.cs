@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Model;
 using GalaSoft.MvvmLight.Messaging;
+using SelneTra.ViewModel.Setup;
 
 namespace SelneTra.View.Setup
 {
@@ -17,6 +18,22 @@ namespace SelneTra.View.Setup
             Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.GenericMessage<Messages>>(this, m =>
             {
             });
+        }
+
+        /// <summary>
+        /// Hands the device list's selection to the view model
+        /// </summary>
+        private void ItemsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as OutputSetupViewModel)?.DeviceSelectionChanged.Execute(e);
+        }
+
+        /// <summary>
+        /// Hands the sensor's device selection to the view model
+        /// </summary>
+        private void SensorItemsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as OutputSetupViewModel)?.SensorItemsSelectionChanged.Execute(e);
         }
     }
 }
