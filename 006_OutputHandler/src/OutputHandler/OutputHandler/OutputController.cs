@@ -266,7 +266,7 @@ namespace OutputHandler {
 
                             double fadeMath = (CurSettings.Fader.FadeFromDay.FadeInTime - (CurSettings.Fader.FadeStartTime.AddSeconds(CurSettings.Fader.FadeFromDay.FadeInTime) - DateTime.Now).TotalSeconds);
                             for (int i = 1; i < output.Length; i++) {
-                                output[i] = (byte)(fadeOutput[i] + (((output[i] - fadeOutput[i]) * ((fadeMath / CurSettings.Fader.FadeFromDay.FadeInTime) % 1))));
+                                output[i] = (byte)(fadeOutput[i] + (((output[i] - fadeOutput[i]) * ((fadeMath / day.FadeInTime) % 1))));
                             }
                         }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using GalaSoft.MvvmLight.Messaging;
 using Model;
@@ -14,6 +15,14 @@ namespace SelneTra.View.Setup
         public TimesplitSetupView()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Selects the week of the row that takes the focus, so that its day boxes act on that week
+        /// </summary>
+        private void WeekItem_PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            ((ListViewItem)sender).IsSelected = true;
         }
     }
 }

@@ -615,7 +615,7 @@ namespace SelneTra.ViewModel.Setup
 
         public void SuggestAddress(Device device)
         {
-            if (device != null)
+            if (device != null && device.HasDMX)
             {
                 int chanLimit;
 

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace SelneTra.PartialView.Outputs
@@ -12,9 +13,15 @@ namespace SelneTra.PartialView.Outputs
             InitializeComponent();
         }
 
+        public static readonly DependencyProperty isSensor = DependencyProperty.Register("IsSensor", typeof(bool), typeof(White), new PropertyMetadata(false));
+
         /// <summary>
         /// True when this view edits a sensor's output instead of the device's own output
         /// </summary>
-        public bool IsSensor { get; set; }
+        public bool IsSensor
+        {
+            get { return (bool)this.GetValue(isSensor); }
+            set { this.SetValue(isSensor, value); }
+        }
     }
 }
