@@ -45,13 +45,27 @@ namespace ELVABEX_C5.Tests
                 ACN.Instance.SendACN(frame, 1);
 
                 byte[] packet = Receive(listener);
-                Assert.Equal(126 + 11, packet.Length);
+                Assert.Equal(126 + 10, packet.Length);
                 Assert.Equal("ASC-E1.17\0\0\0", Encoding.ASCII.GetString(packet, 4, 12));
                 Assert.Equal(0, packet[113]);
                 Assert.Equal(1, packet[114]);
                 Assert.Equal(11, (packet[123] << 8) + packet[124]);
                 Assert.Equal(0, packet[125]);
-                Assert.Equal(frame.Skip(1), packet.Skip(126).Take(10));
+                Assert.Equal(frame.Skip(1), packet.Skip(126));
+
+                // Root, framing and DMP layers each state their length up to the packet's end, under the flags 0x7
+                foreach (int layer in new[] { 16, 38, 115 })
+                    Assert.Equal(0x7000 + packet.Length - layer, (packet[layer] << 8) + packet[layer + 1]);
+
+                ACN.Instance.SendACN(frame, 1);
+                Assert.Equal((byte)(packet[111] + 1), Receive(listener)[111]);
+
+                ACN.Instance.SendACN(Frame(512), 1);
+                packet = Receive(listener);
+                Assert.Equal(638, packet.Length);
+                Assert.Equal(new byte[] { 0x72, 0x6e }, packet.Skip(16).Take(2));
+                Assert.Equal(new byte[] { 0x72, 0x58 }, packet.Skip(38).Take(2));
+                Assert.Equal(new byte[] { 0x72, 0x0b }, packet.Skip(115).Take(2));
             }
         }
 
@@ -67,7 +81,7 @@ namespace ELVABEX_C5.Tests
                 ACN.Instance.SendACN(Frame(4), 0);
                 ACN.Instance.SendACN(Frame(4), 1);
 
-                Assert.Equal(126 + 5, Receive(listener).Length);
+                Assert.Equal(126 + 4, Receive(listener).Length);
                 Assert.Throws<SocketException>(() => Receive(universeZero));
             }
         }
@@ -102,7 +116,7 @@ namespace ELVABEX_C5.Tests
 
                 Thread.Sleep(3700);
                 ACN.Instance.SendACN(Frame(5), 3);
-                Assert.Equal(126 + 6, Receive(listener).Length);
+                Assert.Equal(126 + 5, Receive(listener).Length);
             }
         }
     }

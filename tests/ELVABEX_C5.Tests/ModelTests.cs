@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using GalaSoft.MvvmLight.Messaging;
 using Model;
 using Xunit;
@@ -51,6 +52,14 @@ namespace ELVABEX_C5.Tests
             var time = new TimeSplit() { StartDate = new DateTime(2024, 2, 29) };
 
             Assert.Equal(new DateTime(2016, 2, 29), time.StartDate);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+                Assert.Equal(new DateTime(2016, 1, 1), new TimeSplit().StartDate);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -90,14 +90,26 @@ namespace ELVABEX_C5.Tests
             Assert.Equal("Main.c5sgm", loaded.LastName);
         }
 
+        [Serializable]
+        private class ForeignOutput : Output
+        {
+            public Guid ID { get; } = Guid.NewGuid();
+            public Guid DeviceRef { get; set; }
+        }
+
         [Fact]
         public void MissingOrBrokenFileLoadsAsDefault()
         {
             Directory.CreateDirectory(path);
             File.WriteAllBytes(path + "broken.c5sgm", new byte[] { 1, 2, 3, 4 });
+            var foreign = new TimeSplit();
+            foreign.WeekCollection[0].DayCollection[0].Outputs.Add(new ForeignOutput());
+            Assert.True(BinarySerializer.Instance.Serialize(path, "foreign.c5sgm", foreign));
 
             Assert.Null(BinarySerializer.Instance.DeSerialize<TimeSplit>(path, "missing.c5sgm"));
             Assert.Null(BinarySerializer.Instance.DeSerialize<TimeSplit>(path, "broken.c5sgm"));
+            // A type that is neither the setup's own nor one that a setup holds is not loaded
+            Assert.Null(BinarySerializer.Instance.DeSerialize<TimeSplit>(path, "foreign.c5sgm"));
         }
     }
 }

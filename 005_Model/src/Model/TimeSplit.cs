@@ -22,7 +22,7 @@ namespace Model
             set { weekCollection = value; RaisePropertyChanged("WeekCollection"); }
         }
 
-        private DateTime startDate = Convert.ToDateTime("01/01/16");
+        private DateTime startDate = new DateTime(2016, 1, 1);
         public DateTime StartDate
         {
             get { return startDate; }

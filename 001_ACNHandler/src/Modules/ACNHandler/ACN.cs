@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net.Sockets;
@@ -39,9 +40,14 @@ namespace ACNHandler
         UdpClient client;
         IPAddress ipSender;
         private static readonly object locker = new object();
+        /// <summary>
+        /// Sequence number of the last data packet sent on each universe
+        /// </summary>
+        private readonly Dictionary<UInt16, byte> sequences = new Dictionary<UInt16, byte>();
 
         public void Init(IPAddress ip)
         {
+            lock (locker)
             try
             {
                 if (ip == null)
@@ -54,9 +60,10 @@ namespace ACNHandler
 
                 if (ipSender != ip)
                 {
-                    ipSender = ip;
                     if (client != null) client.Close();
+                    client = null;
                     client = new UdpClient(new IPEndPoint(ip, 5568));
+                    ipSender = ip;
                 }
             }
             catch (Exception ex)
@@ -100,9 +107,9 @@ namespace ACNHandler
                         DataToSend[13] = 0x00;//NULL
                         DataToSend[14] = 0x00;//NULL
                         DataToSend[15] = 0x00;//NULL
-                        //Root Layer Flags and Length, 16bit, flags=0x7, length
-                        DataToSend[16] = 0x72;
-                        DataToSend[17] = 0x6e;
+                        //Root Layer Flags and Length, 16bit, flags=0x7, length from here to the end of the packet
+                        DataToSend[16] = (byte)(0x70 | ((size + 110) >> 8));
+                        DataToSend[17] = (byte)(size + 110);
                         //Root Vector 32bits, 4 bytes (at byte 18) (VECTOR_ROOT_E131_DATA  = 0x00000004)
                         DataToSend[18] = 0x00;
                         DataToSend[19] = 0x00;
@@ -126,9 +133,9 @@ namespace ACNHandler
                         DataToSend[36] = 0x00;
                         DataToSend[37] = 0x00;
 
-                        //Framing Layer Flags and Length, 16bit, flags=0x7, length
-                        DataToSend[38] = 0x72;
-                        DataToSend[39] = 0x58;
+                        //Framing Layer Flags and Length, 16bit, flags=0x7, length from here to the end of the packet
+                        DataToSend[38] = (byte)(0x70 | ((size + 88) >> 8));
+                        DataToSend[39] = (byte)(size + 88);
                         //Framing Vector 32bits, 4 bytes (at byte 40)
                         DataToSend[40] = 0x00;
                         DataToSend[41] = 0x00;
@@ -141,16 +148,18 @@ namespace ACNHandler
                         //UINT16, Reserved 109-110, zeroes
                         DataToSend[109] = 0x00;
                         DataToSend[110] = 0x00;
-                        //UINT8, Sequence, 111
-                        DataToSend[111] = 0x00;
+                        //UINT8, Sequence, 111, one more than the universe's last packet
+                        byte sequence;
+                        sequences.TryGetValue(universe, out sequence);
+                        DataToSend[111] = sequences[universe] = (byte)(sequence + 1);
                         //UINT8, Options Flags 112
                         DataToSend[112] = 0x00;
                         //UINT16, Universe 113-114
                         DataToSend[113] = (byte)(universe >> 8);
                         DataToSend[114] = (byte)universe;
-                        //DMP Layer Flags and Length, 16bit, flags=0x7, length
-                        DataToSend[115] = 0x72;
-                        DataToSend[116] = 0x0B;
+                        //DMP Layer Flags and Length, 16bit, flags=0x7, length from here to the end of the packet
+                        DataToSend[115] = (byte)(0x70 | ((size + 11) >> 8));
+                        DataToSend[116] = (byte)(size + 11);
                         //DMP Vector, 1 byte
                         DataToSend[117] = 0x02;
                         //UINT8 - Address Type & Data Type
@@ -169,7 +178,7 @@ namespace ACNHandler
                         DataToSend[125] = startbyte;
                         Array.Copy(payload, 1, DataToSend, 126, size);
 
-                        client.Send(DataToSend, size + 1 + 126, new System.Net.IPEndPoint(new System.Net.IPAddress(new byte[] { 0xef, 0xff, (byte)(universe >> 8), (byte)(universe) }), 5568));
+                        client.Send(DataToSend, size + 126, new System.Net.IPEndPoint(new System.Net.IPAddress(new byte[] { 0xef, 0xff, (byte)(universe >> 8), (byte)(universe) }), 5568));
                     }
                     catch (Exception ex)
                     {

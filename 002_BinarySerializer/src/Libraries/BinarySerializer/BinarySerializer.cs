@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using LogHandler;
@@ -73,7 +76,7 @@ namespace BinaryHandler
                 if (File.Exists(path + filename))
                 {
                     stream = File.Open(path + filename, FileMode.Open);
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter() { Binder = new SetupBinder(typeof(T).Assembly) };
                     T objectToSerialize = (T)bf.Deserialize(stream);
                     stream.Close();
                     return objectToSerialize;
@@ -82,6 +85,35 @@ namespace BinaryHandler
             catch (Exception e) { ErrorLog.Instance.Log("BinSerializer Load (" + typeof(T) + "): " + e, false); }
             if (stream != null) { stream.Close(); }
             return default(T);
+        }
+
+        /// <summary>
+        /// Lets a file bring only the types of the assembly of what it is loaded as, and the framework types that those hold
+        /// </summary>
+        private sealed class SetupBinder : SerializationBinder
+        {
+            private static readonly Type[] frameworkTypes = { typeof(string), typeof(Guid), typeof(DateTime), typeof(TimeSpan), typeof(System.Collections.Generic.List<>), typeof(System.Collections.ObjectModel.ObservableCollection<>), typeof(System.Net.IPAddress), typeof(System.Windows.Point) };
+            private readonly Assembly setupAssembly;
+
+            public SetupBinder(Assembly setupAssembly) { this.setupAssembly = setupAssembly; }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!Allowed(type))
+                    throw new SerializationException("Type not allowed in a setup: " + type);
+                return type;
+            }
+
+            private bool Allowed(Type type)
+            {
+                if (type.IsArray)
+                    return Allowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                    return Allowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(Allowed);
+                return type.Assembly == setupAssembly || type.IsPrimitive || type.IsEnum || frameworkTypes.Contains(type)
+                    || (type.DeclaringType != null && Allowed(type.DeclaringType));
+            }
         }
     }
 
