@@ -93,8 +93,9 @@ namespace SelneTra.Converters
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogHandler.ErrorLog.Instance.Log("CycleTimeConverter ConvertBack: " + e, false);
             }
 
             return null;

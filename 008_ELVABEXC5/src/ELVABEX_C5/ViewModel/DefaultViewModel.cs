@@ -205,8 +205,9 @@ namespace SelneTra.ViewModel
                                                                                  output.Enabled = false;
                                                                          }
                                                                      }
-                                                                     catch
+                                                                     catch (Exception ex)
                                                                      {
+                                                                         ErrorLog.Instance.Log("DefaultViewModel ClearQuickie: " + ex);
                                                                      }
                                                                  });
 
@@ -316,7 +317,7 @@ namespace SelneTra.ViewModel
                                 this.SelectedDevices.Add(o as Device);
                             }
 
-                            if (this.SelectedDevice.HasDMX)
+                            if (this.SelectedDevice.HasDMX && (o as Device).HasDMX)
                             {
                                 this.StandbyDevices.Add(o as Device);
                             }
@@ -481,7 +482,7 @@ namespace SelneTra.ViewModel
 
             set
             {
-                this.RaisePropertyChanged("SelectedOutput");
+                this.RaisePropertyChanged("SelectedOutputs");
             }
         }
 
@@ -545,8 +546,9 @@ namespace SelneTra.ViewModel
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorLog.Instance.Log("DefaultViewModel SyncOutputs: " + ex);
             }
         }
 
@@ -873,11 +875,12 @@ namespace SelneTra.ViewModel
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorLog.Instance.Log("DefaultViewModel GetCurDay: " + ex);
             }
 
-            return null;
+            return new DaySplit();
         }
 
         /// <summary>

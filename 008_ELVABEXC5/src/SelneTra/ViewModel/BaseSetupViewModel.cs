@@ -103,7 +103,8 @@ namespace SelneTra.ViewModel.Setup
 
                                         var fileName = ofd2.FileName.Substring(ofd2.FileName.LastIndexOf('\\') + 1);
 
-                                        CurSettings.CurrentShop = BinarySerializer.Instance.DeSerialize<Shop>(filePath, fileName);
+                                        CurSettings.CurrentShop = BinarySerializer.Instance.DeSerialize<Shop>(filePath, fileName) ?? CurSettings.CurrentShop;
+                                        CurSettings.CurrentShop.InitData();
 
                                         Settings.Instance.LastShopPath.LastPath = filePath;
 

@@ -56,7 +56,7 @@ namespace SelneTra.ViewModel
                     {
                         if (File.Exists(Settings.Instance.LastShopPath.LastPath + Settings.Instance.LastShopPath.LastName))
                         {
-                            Settings.Instance.CurrentShop = BinaryHandler.BinarySerializer.Instance.DeSerialize<Shop>(Settings.Instance.LastShopPath.LastPath, Settings.Instance.LastShopPath.LastName);
+                            Settings.Instance.CurrentShop = BinaryHandler.BinarySerializer.Instance.DeSerialize<Shop>(Settings.Instance.LastShopPath.LastPath, Settings.Instance.LastShopPath.LastName) ?? Settings.Instance.CurrentShop;
                         }
                         else if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/ELVABEX/ELVABEX C5/Shops/"))
                         {
@@ -64,7 +64,7 @@ namespace SelneTra.ViewModel
 
                             if (lastFile != null)
                             {
-                                Settings.Instance.CurrentShop = BinaryHandler.BinarySerializer.Instance.DeSerialize<Shop>(Path.GetDirectoryName(lastFile) + "\\", Path.GetFileName(lastFile));
+                                Settings.Instance.CurrentShop = BinaryHandler.BinarySerializer.Instance.DeSerialize<Shop>(Path.GetDirectoryName(lastFile) + "\\", Path.GetFileName(lastFile)) ?? Settings.Instance.CurrentShop;
                             }
                         }
                     }

@@ -412,7 +412,7 @@ namespace SelneTra.ViewModel.Setup
                         else if (
                             CurShop.DeviceCollection.Where(
                                 d =>
-                                    d.HasDMX).ToList().IndexOf(SelectedDevice) ==
+                                    d.HasDMX).ToList().IndexOf(SelectedDevice) <=
                             0)
                         {
                             SelectedDevice = CurShop.DeviceCollection.Last(d => d.HasDMX);
@@ -697,13 +697,14 @@ namespace SelneTra.ViewModel.Setup
                         }
                     }
 
-                    tempUniverses.ToList().Add(SelectedUniverse);
+                    tempUniverses = tempUniverses.Concat(new[] { SelectedUniverse }).ToList();
                     for (byte i = 1; i < 255; i++)
                     {
                         if (!tempUniverses.Contains(i))
                         {
                             SelectedUniverse = i;
                             SelectedDMX = 1;
+                            break;
                         }
                     }
                 }

@@ -415,7 +415,7 @@ namespace SelneTra.ViewModel.Setup
                             else if (StandbySensorItems.Count == 1)
                             {
                                 // looping for each device (sensor+lights) 
-                                if (CurShop.DeviceCollection.Where(d => d.HasDMX).ToList().IndexOf(SelectedSensorItem) == 0)
+                                if (CurShop.DeviceCollection.Where(d => d.HasDMX).ToList().IndexOf(SelectedSensorItem) <= 0)
                                 {
                                     SelectedSensorItem = CurShop.DeviceCollection.Last(d => d.HasDMX);
                                 }
@@ -424,7 +424,7 @@ namespace SelneTra.ViewModel.Setup
                                     SelectedSensorItem = CurShop.DeviceCollection.Where(d => d.HasDMX).ToList()[CurShop.DeviceCollection.Where(d => d.HasDMX).ToList().IndexOf(SelectedSensorItem) - 1];
                                 }
                                 // after getting the device we have to add the output for this sensor device if it doesnt exist
-                                if (SelectedOutput is OutputQRSensor)
+                                if (SelectedOutput is OutputQRSensor && SelectedSalesObject != null)
                                 {
                                     if (SelectedSalesObject.OutputsToApply.FirstOrDefault(d => d.DeviceRef.Equals(SelectedSensorItem.ID)) == null)
                                     {
@@ -1202,7 +1202,7 @@ namespace SelneTra.ViewModel.Setup
             }
             set
             {
-                RaisePropertyChanged("SelectedOutput");
+                RaisePropertyChanged("SelectedOutputs");
             }
         }
 
@@ -1236,7 +1236,7 @@ namespace SelneTra.ViewModel.Setup
             }
             set
             {
-                RaisePropertyChanged("SelectedOutput");
+                RaisePropertyChanged("SelectedSensorOutputs");
             }
         }
 
@@ -1381,7 +1381,7 @@ namespace SelneTra.ViewModel.Setup
                 #region Output
                 if (SelectedOutput is OutputLight)
                 {                    
-                    foreach (Output op in SelectedOutputs.Where(o => !o.ID.Equals(SelectedOutput.ID)))
+                    foreach (Output op in SelectedOutputs.Where(o => o != null && !o.ID.Equals(SelectedOutput.ID)))
                     {
                         if (op is OutputLight)
                         {
@@ -1394,7 +1394,7 @@ namespace SelneTra.ViewModel.Setup
                 #region Sensoroutput
                 if(SelectedSensorOutput != null)
                 {
-                    foreach (Output op in SelectedSensorOutputs.Where(o => !o.ID.Equals(SelectedSensorOutput.ID)))
+                    foreach (Output op in SelectedSensorOutputs.Where(o => o != null && !o.ID.Equals(SelectedSensorOutput.ID)))
                     {
                         (op as OutputLight).UpdateDMX((SelectedSensorOutput as OutputLight).DMX);
                         (op as OutputLight).UpdateCycleTime((SelectedSensorOutput as OutputLight).CycleTime);
@@ -1402,8 +1402,9 @@ namespace SelneTra.ViewModel.Setup
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception _ex)
             {
+                ErrorLog.Instance.Log("OutputSetupViewModel SyncOutputs: " + _ex);
             }
         }
 
@@ -1448,7 +1449,9 @@ namespace SelneTra.ViewModel.Setup
                 if (value != null)
                 {
                     AutoChanging = true;
-                    Guid firstGuid = value.Devices.FirstOrDefault();
+                    SelectedDevices = new ObservableCollection<Device>();
+                    StandbyDevices = new ObservableCollection<Device>();
+                    Guid firstGuid = value.Devices.FirstOrDefault(g => CurShop.DeviceCollection.Any(d => d.ID.Equals(g)));
                     if (firstGuid != Guid.Empty)
                     {
                         selectedDevice = CurShop.DeviceCollection.FirstOrDefault(d => d.ID.Equals(firstGuid));
