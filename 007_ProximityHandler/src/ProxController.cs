@@ -67,7 +67,8 @@ namespace ProximityHandler
             if (string.IsNullOrEmpty(serial))
                 return null;
 
-            return ProxSensors.FirstOrDefault(f => f.Serial.Equals(serial));
+            lock (proxSensors)
+                return ProxSensors.FirstOrDefault(f => f.Serial.Equals(serial));
         }
 
         public void GetFTDIS()
@@ -81,6 +82,7 @@ namespace ProximityHandler
 
             FTDI.FT_DEVICE_INFO_NODE[] ftdiDeviceList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
 
+            lock (proxSensors)
             try
             {
                 // Populate our device list
@@ -97,6 +99,7 @@ namespace ProximityHandler
                 else
                 {
                     ftdiNodeList.Clear();
+                    ProxSensors.ForEach(p => p.Close());
                     ProxSensors.Clear();
                 }
             }
@@ -139,7 +142,11 @@ namespace ProximityHandler
 
                 foreach(FTDI.FT_DEVICE_INFO_NODE oldNode in ftdiNodeList)
                     if(!currentNode.Select(n => n.SerialNumber).Contains(oldNode.SerialNumber))
-                        ProxSensors.Remove(ProxSensors.FirstOrDefault(f => f.Serial.Equals(oldNode.SerialNumber)));
+                    {
+                        ProxOutputter unplugged = ProxSensors.FirstOrDefault(f => f.Serial.Equals(oldNode.SerialNumber));
+                        if (unplugged != null) unplugged.Close();
+                        ProxSensors.Remove(unplugged);
+                    }
                     
                 ftdiNodeList = currentNode;
             }

@@ -128,6 +128,25 @@ namespace ELVABEX_C5.Tests
                 for (int i = 0; i < 30; i++)
                     sensor.Answer(Reading(1000));
                 Assert.True(WaitFor(() => outputter.LastProxRead == 1000));
+
+                // An unplugged sensor is closed and polled no more
+                Detach(sensor);
+                ProxController.Instance.GetFTDIS();
+                Assert.Null(ProxController.Instance.GetFTDIBySerial("PROX-B1"));
+                Assert.False(sensor.IsOpen);
+                Thread.Sleep(300);
+                int polls = Writes(sensor).Length;
+                Thread.Sleep(300);
+                Assert.Equal(polls, Writes(sensor).Length);
+
+                // So is every sensor once no device is left
+                var other = Attach("PROX-B2", "IR Proximity Sensor");
+                ProxController.Instance.GetFTDIS();
+                Assert.True(other.IsOpen);
+                Detach(other);
+                Detach(dongle);
+                ProxController.Instance.GetFTDIS();
+                Assert.False(other.IsOpen);
             }
             finally
             {

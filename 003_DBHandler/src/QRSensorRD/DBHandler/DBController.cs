@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using Model;
 using System.Collections.Generic;
 using System.Linq;
+using LogHandler;
 
 namespace DBHandler
 {
@@ -59,6 +60,7 @@ namespace DBHandler
             {
                 try
                 {
+                    dbConnection.Dispose();
                     dbConnection = new SqlConnection(cs);
                     dbConnection.Open();
                 }
@@ -117,9 +119,10 @@ namespace DBHandler
                                 }
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-
+                            dataReader.Close();
+                            throw;
                         }
 
                         dataReader.Close();
@@ -144,16 +147,15 @@ namespace DBHandler
 
                         command =
                             new SqlCommand(
-                                "UPDATE QRSensors SET Parameters = @Parameters WHERE Parameters = @EmptyParameters",
+                                "UPDATE QRSensors SET Parameters = NEWID() WHERE Parameters = @EmptyParameters",
                                 dbConnection);
-                        command.Parameters.AddWithValue("@Parameters", Guid.NewGuid());
                         command.Parameters.AddWithValue("@EmptyParameters", Guid.Empty);
                         command.CommandType = CommandType.Text;
                         command.ExecuteNonQuery();
                     }
                     catch (Exception e)
                     {
-
+                        ErrorLog.Instance.Log("DBController SyncSensors: " + e);
                     }
                 }
             }
@@ -190,9 +192,10 @@ namespace DBHandler
                                 }
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-
+                            dataReader.Close();
+                            throw;
                         }
 
                         dataReader.Close();
@@ -229,7 +232,7 @@ namespace DBHandler
                             command.ExecuteNonQuery();
                         }
 
-                        foreach (var sale in sales.Where(d =>dbSales.FirstOrDefault(s => s.Equals(d.ID)) != null))
+                        foreach (var sale in sales.Where(d => dbSales.Count(s => s.Equals(d.ID)) > 0))
                         {
                             command = new SqlCommand("UPDATE SalesHeadline SET Headline = @Headline WHERE SalesRef = @SalesRef",
                                 dbConnection);
@@ -249,7 +252,7 @@ namespace DBHandler
                     }
                     catch (Exception e)
                     {
-
+                        ErrorLog.Instance.Log("DBController SyncSales: " + e);
                     }
                 }
             }
@@ -286,16 +289,17 @@ namespace DBHandler
                                 }
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-
+                            dataReader.Close();
+                            throw;
                         }
 
                         dataReader.Close();
                     }
                     catch (Exception e)
                     {
-
+                        ErrorLog.Instance.Log("DBController GetChecked: " + e);
                     }
                 }
             }

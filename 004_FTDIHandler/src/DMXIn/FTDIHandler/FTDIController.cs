@@ -74,6 +74,7 @@ namespace FTDIHandler {
             FTDI.FT_STATUS ftdiStatus = FTDI.FT_STATUS.FT_OK;
             ftdiStatus = f.GetNumberOfDevices(ref NumberOfDevices);
             FTDI.FT_DEVICE_INFO_NODE[] DeviceInfoList = new FTDI.FT_DEVICE_INFO_NODE[NumberOfDevices];
+            lock (ftdiOutputters)
             try {
                 if (ftdiStatus == FTDI.FT_STATUS.FT_OK && NumberOfDevices > 0) {
                     ftdiStatus = f.GetDeviceList(DeviceInfoList);
@@ -82,6 +83,7 @@ namespace FTDIHandler {
                     }
                 } else {
                     ftdiNodeList.Clear();
+                    FTDIOutputters.ForEach(o => o.Close());
                     FTDIOutputters.Clear();
                 }
             } catch (Exception e) { ErrorLog.Instance.Log("FTDIController GetFTDIS: " + e); }
@@ -117,7 +119,9 @@ namespace FTDIHandler {
                 }
                 foreach (FTDI.FT_DEVICE_INFO_NODE oldNode in ftdiNodeList) {
                     if (!newList.Select(n => n.SerialNumber).Contains(oldNode.SerialNumber)) {
-                        FTDIOutputters.Remove(FTDIOutputters.FirstOrDefault(f => f.Serial.Equals(oldNode.SerialNumber)));
+                        Outputter.FTDIOutputter unplugged = FTDIOutputters.FirstOrDefault(f => f.Serial.Equals(oldNode.SerialNumber));
+                        if (unplugged != null) unplugged.Close();
+                        FTDIOutputters.Remove(unplugged);
                     }
                 }
                 ftdiNodeList = newList;

@@ -127,7 +127,9 @@ namespace OutputHandler {
 
                         if (uni == 1)
                         {
-                            var ftdiOut = FTDIController.Instance.FTDIOutputters.FirstOrDefault();
+                            FTDIOutputter ftdiOut;
+                            lock (FTDIController.Instance.FTDIOutputters)
+                                ftdiOut = FTDIController.Instance.FTDIOutputters.FirstOrDefault();
                             if (ftdiOut != null)
                             {
                                 ftdiOut.SendPackage(output);
@@ -151,7 +153,7 @@ namespace OutputHandler {
                     System.Diagnostics.Trace.WriteLine(outp);
                 }
                 System.Diagnostics.Trace.WriteLine("");
-                outputDel.BeginInvoke(outputstructs, null, null); // send acn
+                outputDel.BeginInvoke(outputstructs, outputDel.EndInvoke, null); // send acn
                 outputWatch.Restart();
             }
         }
@@ -236,7 +238,7 @@ namespace OutputHandler {
                             var fadeOutput = new byte[output.Length];
                             foreach (var device in devs.Where(d => d.Identifying == false && d.Enabled)) {
                                 if (CurSettings.Fader.FadeFromDay.LocalOutputs.Count(o => o.DeviceRef.Equals(device.ID) && o.Enabled) > 0) {
-                                    LocalLightOutput outp = CurSettings.Fader.FadeFromDay.LocalOutputs.FirstOrDefault(o => o.DeviceRef.Equals(device.ID));
+                                    LocalLightOutput outp = CurSettings.Fader.FadeFromDay.LocalOutputs.FirstOrDefault(o => o.DeviceRef.Equals(device.ID) && o.Enabled);
                                     if (outp != null) {
                                         double localDmxIterator = (fadeEffectTimer / ((outp.CycleTime > 0 ? outp.CycleTime : 1) / outp.DMX.Count)) % outp.DMX.Count;
                                         DMXOutput localCurrentDmx = outp.DMX[(int)localDmxIterator];
@@ -677,8 +679,8 @@ namespace OutputHandler {
                                         {
                                             if (!cur.Activated)
                                             {
-                                                cur.Activated = true;
                                                 cur.StartTime = DateTime.Now;
+                                                cur.Activated = true;
                                             }
 
 
@@ -689,7 +691,7 @@ namespace OutputHandler {
                             }
                             catch (Exception e)
                             {
-
+                                ErrorLog.Instance.Log("OutputController DBSyncronizer: " + e);
                             }
 
                         }

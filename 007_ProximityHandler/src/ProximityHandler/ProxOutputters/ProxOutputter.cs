@@ -15,7 +15,7 @@ namespace ProximityHandler.ProxOutputters
         private const int SIZE = 30;
         static readonly object locker = new object();
 
-        bool Initiated = false;
+        volatile bool Initiated = false;
 
         public string Serial { get; set; }
 
@@ -40,17 +40,17 @@ namespace ProximityHandler.ProxOutputters
 
                     status = ftdi.OpenBySerialNumber(Serial);
 
-                    status = ftdi.SetBaudRate(s.BaudRate);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetBaudRate(s.BaudRate);
 
                     //Set data characteristics - Data bits, Stop bits,Parity
-                    status = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
 
                     //Set flow control
-                    status = ftdi.SetFlowControl(s.FlowControl, 0x0, 0x0);
-                    status = ftdi.SetLatency(s.Latency);
-                    status = ftdi.SetRTS(s.RTS);
-                    status = ftdi.SetDTR(s.DTR);
-                    status = ftdi.SetTimeouts(s.Timeout, s.Timeout);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetFlowControl(s.FlowControl, 0x0, 0x0);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetLatency(s.Latency);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetRTS(s.RTS);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDTR(s.DTR);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetTimeouts(s.Timeout, s.Timeout);
                 }
             }
             catch (Exception e)
@@ -81,20 +81,40 @@ namespace ProximityHandler.ProxOutputters
 
         public int LastProxRead
         {
-            get { if (lastProxRead.Count == 0)
-                    return 0;
-                double t = 0;
-                for (int i = 0; i < lastProxRead.Count; i++)
-                    t += lastProxRead[i];
-                return (int)(t / lastProxRead.Count);
+            get
+            {
+                lock (lastProxRead)
+                {
+                    if (lastProxRead.Count == 0)
+                        return 0;
+                    double t = 0;
+                    for (int i = 0; i < lastProxRead.Count; i++)
+                        t += lastProxRead[i];
+                    return (int)(t / lastProxRead.Count);
+                }
             }
             set
             {
-                lastProxRead.Add(value);
-                if (lastProxRead.Count > SIZE)
+                lock (lastProxRead)
                 {
-                    lastProxRead.Remove(lastProxRead.First());
+                    lastProxRead.Add(value);
+                    if (lastProxRead.Count > SIZE)
+                    {
+                        lastProxRead.Remove(lastProxRead.First());
+                    }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Stops the polling and closes the device, once it is no longer attached
+        /// </summary>
+        public void Close()
+        {
+            lock (locker)
+            {
+                Initiated = false;
+                ftdi.Close();
             }
         }
         
@@ -105,7 +125,7 @@ namespace ProximityHandler.ProxOutputters
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
-            while (true)
+            while (Initiated)
             {
                 try
                 {

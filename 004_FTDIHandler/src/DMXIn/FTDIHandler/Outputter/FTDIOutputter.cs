@@ -22,13 +22,13 @@ namespace FTDIHandler.Outputter {
                 if (Serial != null) {
                     ftdi.Close();
                     f = ftdi.OpenBySerialNumber(Serial);
-                    f = ftdi.SetBaudRate(s.BaudRate);
-                    f = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
-                    f = ftdi.SetFlowControl(s.FlowControl, 0, 0);
-                    f = ftdi.SetLatency(s.Latency);
-                    f = ftdi.SetRTS(s.RTS);
-                    f = ftdi.SetDTR(s.DTR);
-                    f = ftdi.SetTimeouts(s.Timeout, s.Timeout);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetBaudRate(s.BaudRate);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetFlowControl(s.FlowControl, 0, 0);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetLatency(s.Latency);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetRTS(s.RTS);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetDTR(s.DTR);
+                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetTimeouts(s.Timeout, s.Timeout);
                 }
             } catch (Exception e) { ErrorLog.Instance.Log("FTDIOutputter: " + e); }
             Initiated = (f == FTDI.FT_STATUS.FT_OK) ? true : false;
@@ -59,12 +59,20 @@ namespace FTDIHandler.Outputter {
                     if (ftdi.GetSerialNumber(out serial) == FTDI.FT_STATUS.FT_OK) {
                         uint bytesWritten = 0;
                         BreakSequence();
-                        ftdi.Write(bytes, bytes.Count(), ref bytesWritten);
-                        return true;
+                        return ftdi.Write(bytes, bytes.Count(), ref bytesWritten) == FTDI.FT_STATUS.FT_OK;
                     }
                 }
             } catch (Exception e) { ErrorLog.Instance.Log("FTDIOutputter SendPackage: " + e); }
             return false;
+        }
+        /// <summary>
+        /// Closes the device, once it is no longer attached
+        /// </summary>
+        public void Close() {
+            lock (locker) {
+                Initiated = false;
+                ftdi.Close();
+            }
         }
     }
     public enum SerialStatus { Error }

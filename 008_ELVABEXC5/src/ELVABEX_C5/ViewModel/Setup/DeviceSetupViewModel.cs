@@ -21,7 +21,7 @@ namespace SelneTra.ViewModel.Setup
         private DeviceGroup selectedDeviceGroup;
         public IEnumerable<string> ProxSensors
         {
-            get { return ProxController.Instance.ProxSensors.Select(s => s.Serial); }
+            get { lock (ProxController.Instance.ProxSensors) return ProxController.Instance.ProxSensors.Select(s => s.Serial).ToList(); }
         }
 
         public IEnumerable<DeviceType> DeviceEnumTypeValues
