@@ -22,7 +22,7 @@ namespace SelneTra
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            if ((MessageBoxResult)Xceed.Wpf.Toolkit.MessageBox.Show("Do you wish to save before exit? All unsaved changes will be lost!", "Save", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+            if (Xceed.Wpf.Toolkit.MessageBox.Show("Do you wish to save before exit? All unsaved changes will be lost!", "Save", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 //Show a save file dialog
                 var fileDialog = new System.Windows.Forms.SaveFileDialog();

@@ -96,12 +96,12 @@ namespace FTDIHandler {
                     int ftdiCount = Enum.GetValues(typeof(FTDI_DESCRIPTIONS)).Length;
                     string[] FTDI_STRINGS = new string[ftdiCount];
                     for (int i = 0; i < Enum.GetValues(typeof(FTDI_DESCRIPTIONS)).Length; i++) {
-                        FTDI_STRINGS[i] = GetEnumDescription((Enum)((FTDI_DESCRIPTIONS)i));
+                        FTDI_STRINGS[i] = GetEnumDescription((FTDI_DESCRIPTIONS)i);
                     }
                     ftdiCount = Enum.GetValues(typeof(FTDI_TYPES)).Length;
                     string[] FTDI_TYPE_STRINGS = new string[ftdiCount];
                     for (int i = 0; i < Enum.GetValues(typeof(FTDI_TYPES)).Length; i++) {
-                        FTDI_TYPE_STRINGS[i] = GetEnumDescription((Enum)((FTDI_TYPES)i));
+                        FTDI_TYPE_STRINGS[i] = GetEnumDescription((FTDI_TYPES)i);
                     }
                     if (FTDI_STRINGS.Contains(node.Description.ToString()) && FTDI_TYPE_STRINGS.Contains(node.Type.ToString())) {
                         if (node.ftHandle != (IntPtr)DMXDefinitions.HANDLE_READY) {

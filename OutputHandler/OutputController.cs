@@ -98,7 +98,7 @@ namespace OutputHandler {
             {
                 try
                 {
-                    ACN.Instance.SendACN(outp.output, (ushort)outp.Universe);
+                    ACN.Instance.SendACN(outp.output, outp.Universe);
                 }
                 catch (Exception e)
                 {
@@ -536,8 +536,7 @@ namespace OutputHandler {
             double output = 0;
             try {
                 if (CurSettings.ForcedOutput != null) {
-                    TimeSpan t = (DateTime.Now - CurSettings.ForceStartTime);
-                    return t.TotalSeconds;
+                    return (DateTime.Now - CurSettings.ForceStartTime).TotalSeconds;
                 }
                 DaySplit dsp = GetTimePeriod();
                 TimeSpan difference = new TimeSpan(0, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond)

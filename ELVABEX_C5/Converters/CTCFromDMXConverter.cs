@@ -32,7 +32,7 @@ namespace SelneTra.Converters
 
                     if (rgb.Length == 3)
                     {
-                        return new SolidColorBrush(Color.FromRgb(((byte)rgb.GetValue(0)), ((byte)rgb.GetValue(1)), ((byte)rgb.GetValue(2))));
+                        return new SolidColorBrush(Color.FromRgb(rgb[0], rgb[1], rgb[2]));
                     }
                 }
             }

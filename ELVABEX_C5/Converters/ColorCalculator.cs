@@ -13,19 +13,19 @@ namespace SelneTra.Converters
             double hue = 0;
             try
             {
-                double green = (double)Green / MaxValueLow;
-                double red = (double)Red / MaxValueLow;
-                double blue = (double)Blue / MaxValueLow;
+                double green = Green / MaxValueLow;
+                double red = Red / MaxValueLow;
+                double blue = Blue / MaxValueLow;
                 double max = Math.Max(Math.Max(red, green), blue);
                 double min = Math.Min(Math.Min(red, green), blue);
                 double delta = max - min;
 
-                brightness = (int)((((double)Alpha) / 255) * 100);
+                brightness = (int)((Alpha / MaxValueLow) * 100);
 
                 if (max != 0)
                 {
                     double ratio = delta / max;
-                    saturation = (int)((ratio - ((ratio / 2) * (((double)White) / 255))) * 100);
+                    saturation = (int)((ratio - ((ratio / 2) * (White / MaxValueLow))) * 100);
                 }
                 else
                 {

@@ -31,7 +31,7 @@ namespace FTDIHandler.Outputter {
                     if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetTimeouts(s.Timeout, s.Timeout);
                 }
             } catch (Exception e) { ErrorLog.Instance.Log("FTDIOutputter: " + e); }
-            Initiated = (f == FTDI.FT_STATUS.FT_OK) ? true : false;
+            Initiated = f == FTDI.FT_STATUS.FT_OK;
         }
         void BreakSequence() {
             if (Initiated) {
@@ -45,7 +45,6 @@ namespace FTDIHandler.Outputter {
                     ftdi.Write(databuffer, 1, ref bytesWritten);
                     sw.Start();
                     do {
-                        TimeSpan ts = sw.Elapsed;
                     } while (sw.Elapsed.TotalMilliseconds < 0.4);
                     sw.Stop();
                     ftdi.SetBaudRate(s.BaudRate);

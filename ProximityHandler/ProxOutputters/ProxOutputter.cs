@@ -180,7 +180,7 @@ namespace ProximityHandler.ProxOutputters
 
                 //get it
                 if (byteWritten == buffer.Count())
-                    return (object)Receive(timeout);
+                    return Receive(timeout);
             }
             catch (Exception e)
             {
@@ -231,7 +231,6 @@ namespace ProximityHandler.ProxOutputters
                                 }
                                 else if (((head[5] << 8) + head[4]) == 7)
                                 {
-                                    ushort status = (ushort)((data[1] << 8) + data[0]);
                                     ushort value = (ushort)((data[7] << 8) + data[6]);
 
                                     return (int)value;
@@ -264,7 +263,7 @@ namespace ProximityHandler.ProxOutputters
             {
                 lock (locker)
                 {
-                    ftdi.Purge((uint)s.Purge);
+                    ftdi.Purge(s.Purge);
 
                     ftdi.SetBaudRate(s.BaudBreakRate);
                     ftdi.Write(b, 1, ref n);

@@ -262,7 +262,7 @@ namespace SelneTra.PartialView.Customs
                             FinalShape.Stroke = System.Windows.Media.Brushes.Black;
                             FinalShape.StrokeThickness = 2;
                             FinalShape.Data = CreateGeo(Points);
-                            FinalShape.Fill = (SolidColorBrush)System.Windows.Media.Brushes.White;
+                            FinalShape.Fill = System.Windows.Media.Brushes.White;
                             FinalShape.Margin = new Thickness(FinalShape.Margin.Left + 5, FinalShape.Margin.Top + 5, 0, 0);
                             if (SelectedArea != null)
                             {
@@ -326,7 +326,7 @@ namespace SelneTra.PartialView.Customs
                     AreaPath.Stroke = System.Windows.Media.Brushes.Black;
                     AreaPath.StrokeThickness = 2;
                     AreaPath.Data = CurArea.Data;
-                    AreaPath.Fill = (SolidColorBrush)System.Windows.Media.Brushes.White;
+                    AreaPath.Fill = System.Windows.Media.Brushes.White;
                     AreaPath.Margin = new Thickness(AreaPath.Margin.Left + 5, AreaPath.Margin.Top + 5, 0, 0);
                     PaintCanvas.Children.Add(AreaPath);
                 }

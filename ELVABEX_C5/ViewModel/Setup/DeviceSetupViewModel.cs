@@ -322,7 +322,7 @@ namespace SelneTra.ViewModel.Setup
                         {
                             (o as Device).Universe = SelectedUniverse;
                             (o as Device).DmxAddress = SelectedDMX;
-                            ACNHandler.ACN.Instance.sendSetAddress((ushort)SelectedDMX, (ushort)SelectedUniverse);
+                            ACNHandler.ACN.Instance.sendSetAddress((ushort)SelectedDMX, SelectedUniverse);
                             IsBroadcasting = true;
                         }
                     }
@@ -495,7 +495,7 @@ namespace SelneTra.ViewModel.Setup
             {
                 return new RelayCommand(() =>
                 {
-                    ACNHandler.ACN.Instance.sendStopAddressSetting((ushort)SelectedUniverse);
+                    ACNHandler.ACN.Instance.sendStopAddressSetting(SelectedUniverse);
                     IsBroadcasting = false;
                 });
             }

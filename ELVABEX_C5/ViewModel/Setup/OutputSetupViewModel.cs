@@ -1592,7 +1592,6 @@ namespace SelneTra.ViewModel.Setup
 
         private DaySplit GetDaySplit(iDay _iDay)
         {
-            DaySplit ret = null;
             try
             {
                 if (_iDay is DaySplit)
@@ -1619,7 +1618,7 @@ namespace SelneTra.ViewModel.Setup
             catch (Exception)
             {
             }
-            return ret;
+            return null;
         }
 
         #endregion Functions
