@@ -77,9 +77,9 @@ namespace BinaryHandler
                 {
                     stream = File.Open(path + filename, FileMode.Open);
                     BinaryFormatter bf = new BinaryFormatter() { Binder = new SetupBinder(typeof(T).Assembly) };
-                    T objectToSerialize = (T)bf.Deserialize(stream);
+                    T deserialized = (T)bf.Deserialize(stream);
                     stream.Close();
-                    return objectToSerialize;
+                    return deserialized;
                 }
             }
             catch (Exception e) { ErrorLog.Instance.Log("BinSerializer Load (" + typeof(T) + "): " + e, false); }

@@ -51,8 +51,8 @@ namespace FTDIHandler {
                 return instance;
             }
         }
-        FTDISettings s = new FTDISettings();
-        FTD2XX_NET.FTDI f = new FTD2XX_NET.FTDI();
+        FTDISettings settings = new FTDISettings();
+        FTD2XX_NET.FTDI ftdi = new FTD2XX_NET.FTDI();
         List<FTDI.FT_DEVICE_INFO_NODE> ftdiNodeList = new List<FTDI.FT_DEVICE_INFO_NODE>();
         public List<Outputter.FTDIOutputter> FTDIOutputters { get { return ftdiOutputters; } }
         List<Outputter.FTDIOutputter> ftdiOutputters = new List<Outputter.FTDIOutputter>();
@@ -72,12 +72,12 @@ namespace FTDIHandler {
         public void GetFTDIS() {
             uint NumberOfDevices = 0;
             FTDI.FT_STATUS ftdiStatus = FTDI.FT_STATUS.FT_OK;
-            ftdiStatus = f.GetNumberOfDevices(ref NumberOfDevices);
+            ftdiStatus = ftdi.GetNumberOfDevices(ref NumberOfDevices);
             FTDI.FT_DEVICE_INFO_NODE[] DeviceInfoList = new FTDI.FT_DEVICE_INFO_NODE[NumberOfDevices];
             lock (ftdiOutputters)
             try {
                 if (ftdiStatus == FTDI.FT_STATUS.FT_OK && NumberOfDevices > 0) {
-                    ftdiStatus = f.GetDeviceList(DeviceInfoList);
+                    ftdiStatus = ftdi.GetDeviceList(DeviceInfoList);
                     if (ftdiStatus == FTDI.FT_STATUS.FT_OK) { 
                         CreateDevicelist(DeviceInfoList);
                     }
@@ -114,7 +114,7 @@ namespace FTDIHandler {
                 }
                 foreach (FTDI.FT_DEVICE_INFO_NODE node in newList) {
                     if (!ftdiNodeList.Select(n => n.SerialNumber).Contains(node.SerialNumber)) {
-                        FTDIOutputters.Add(new Outputter.FTDIOutputter(s, node.SerialNumber));
+                        FTDIOutputters.Add(new Outputter.FTDIOutputter(settings, node.SerialNumber));
                     }
                 }
                 foreach (FTDI.FT_DEVICE_INFO_NODE oldNode in ftdiNodeList) {

@@ -64,7 +64,7 @@ namespace OutputHandler {
         /// private constructor for the OutputController singleton.
         /// </summary>
         private OutputController() {
-            var ftdi = ProximityHandler.ProxController.Instance;
+            var proxController = ProximityHandler.ProxController.Instance;
               }
 
         /// <summary>
@@ -471,24 +471,24 @@ namespace OutputHandler {
                                         {
                                             proxOut.LastProxSet = proxRead;
                                         }
-                                        double durp = 0;
+                                        double closeness = 0;
                                         if (proxOut.LastProxSet >= proxOut.CloseUpDistance)
                                         {
-                                            durp = 1;
+                                            closeness = 1;
                                         }
                                         else
                                         {
                                             if (proxOut.LastProxSet <= proxOut.FarAwayDistance && proxOut.LastProxSet > 0)
                                             {
-                                                durp = 0;
+                                                closeness = 0;
                                             }
                                             else
                                             {
-                                                durp = (proxOut.LastProxSet - proxOut.FarAwayDistance) / (proxOut.CloseUpDistance - proxOut.FarAwayDistance);
+                                                closeness = (proxOut.LastProxSet - proxOut.FarAwayDistance) / (proxOut.CloseUpDistance - proxOut.FarAwayDistance);
                                             }
                                
                                         }
-                                        if (durp > 0)
+                                        if (closeness > 0)
                                         {
                                             foreach (OutputLight outputToApply in proxOut.OutputsToApply)
                                             {
@@ -501,7 +501,7 @@ namespace OutputHandler {
 
                                                     for (int i = 0; i < currentDmx.Channels; i++)
                                                     {
-                                                        output[curDevice.DmxAddress + i] = (byte)(output[curDevice.DmxAddress + i] + (((byte)(currentDmx[i] + ((nextDmx[i] - currentDmx[i]) * (dmxIterator % 1))) - output[curDevice.DmxAddress + i])*durp));
+                                                        output[curDevice.DmxAddress + i] = (byte)(output[curDevice.DmxAddress + i] + (((byte)(currentDmx[i] + ((nextDmx[i] - currentDmx[i]) * (dmxIterator % 1))) - output[curDevice.DmxAddress + i])*closeness));
                                                     }
 
                                                 }

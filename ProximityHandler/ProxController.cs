@@ -33,8 +33,8 @@ namespace ProximityHandler
             }
         }
 
-        private ProxSettings s = new ProxSettings();
-        private FTDI f = new FTDI();
+        private ProxSettings settings = new ProxSettings();
+        private FTDI ftdi = new FTDI();
 
         private List<FTDI.FT_DEVICE_INFO_NODE> ftdiNodeList = new List<FTDI.FT_DEVICE_INFO_NODE>();
 
@@ -77,7 +77,7 @@ namespace ProximityHandler
             FTDI.FT_STATUS ftStatus = FTDI.FT_STATUS.FT_OK;
 
             // Determine the number of FTDI devices connected to the machine
-            ftStatus = f.GetNumberOfDevices(ref ftdiDeviceCount);
+            ftStatus = ftdi.GetNumberOfDevices(ref ftdiDeviceCount);
 
 
             FTDI.FT_DEVICE_INFO_NODE[] ftdiDeviceList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
@@ -88,7 +88,7 @@ namespace ProximityHandler
                 // Populate our device list
                 if (ftStatus == FTDI.FT_STATUS.FT_OK && ftdiDeviceCount > 0)
                 {
-                    ftStatus = f.GetDeviceList(ftdiDeviceList);
+                    ftStatus = ftdi.GetDeviceList(ftdiDeviceList);
 
                     if (ftStatus == FTDI.FT_STATUS.FT_OK)
                     {
@@ -138,7 +138,7 @@ namespace ProximityHandler
 
                 foreach (FTDI.FT_DEVICE_INFO_NODE node in currentNode)
                     if (!ftdiNodeList.Select(n => n.SerialNumber).Contains(node.SerialNumber))
-                        ProxSensors.Add(new ProxOutputter(s, node.SerialNumber));
+                        ProxSensors.Add(new ProxOutputter(settings, node.SerialNumber));
 
                 foreach(FTDI.FT_DEVICE_INFO_NODE oldNode in ftdiNodeList)
                     if(!currentNode.Select(n => n.SerialNumber).Contains(oldNode.SerialNumber))

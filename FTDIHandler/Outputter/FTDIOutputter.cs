@@ -13,25 +13,25 @@ namespace FTDIHandler.Outputter {
         public string Serial { get; set; }
         FTD2XX_NET.FTDI ftdi = new FTD2XX_NET.FTDI();
         bool Initiated = false;
-        FTDISettings s;
-        public FTDIOutputter(FTDISettings _s, string _serial) {
-            s = _s;
+        FTDISettings settings;
+        public FTDIOutputter(FTDISettings _settings, string _serial) {
+            settings = _settings;
             Serial = _serial;
-            FTDI.FT_STATUS f = FTDI.FT_STATUS.FT_OK;
+            FTDI.FT_STATUS status = FTDI.FT_STATUS.FT_OK;
             try {
                 if (Serial != null) {
                     ftdi.Close();
-                    f = ftdi.OpenBySerialNumber(Serial);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetBaudRate(s.BaudRate);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetFlowControl(s.FlowControl, 0, 0);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetLatency(s.Latency);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetRTS(s.RTS);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetDTR(s.DTR);
-                    if (f == FTDI.FT_STATUS.FT_OK) f = ftdi.SetTimeouts(s.Timeout, s.Timeout);
+                    status = ftdi.OpenBySerialNumber(Serial);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetBaudRate(settings.BaudRate);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDataCharacteristics(settings.Databits, settings.Stopbits, settings.Parity);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetFlowControl(settings.FlowControl, 0, 0);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetLatency(settings.Latency);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetRTS(settings.RTS);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDTR(settings.DTR);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetTimeouts(settings.Timeout, settings.Timeout);
                 }
             } catch (Exception e) { ErrorLog.Instance.Log("FTDIOutputter: " + e); }
-            Initiated = f == FTDI.FT_STATUS.FT_OK;
+            Initiated = status == FTDI.FT_STATUS.FT_OK;
         }
         void BreakSequence() {
             if (Initiated) {
@@ -40,14 +40,14 @@ namespace FTDIHandler.Outputter {
                 byte[] databuffer = new byte[1];
                 databuffer[0] = 0x00;
                 try {
-                    ftdi.Purge(s.Purge);
-                    ftdi.SetBaudRate(s.BaudBreakRate);
+                    ftdi.Purge(settings.Purge);
+                    ftdi.SetBaudRate(settings.BaudBreakRate);
                     ftdi.Write(databuffer, 1, ref bytesWritten);
                     sw.Start();
                     do {
                     } while (sw.Elapsed.TotalMilliseconds < 0.4);
                     sw.Stop();
-                    ftdi.SetBaudRate(s.BaudRate);
+                    ftdi.SetBaudRate(settings.BaudRate);
                 } catch (Exception e) { ErrorLog.Instance.Log("FTDIOutputter BreakSequence: " + e); }
             }
         }

@@ -20,15 +20,15 @@ namespace ProximityHandler.ProxOutputters
         public string Serial { get; set; }
 
         FTDI ftdi = new FTDI();
-        ProxSettings s;
+        ProxSettings settings;
 
         List<int> lastProxRead = new List<int>();
 
         Thread autoProxing;
 
-        public ProxOutputter(ProxSettings _s, string _serial)
+        public ProxOutputter(ProxSettings _settings, string _serial)
         {
-            s = _s;
+            settings = _settings;
             Serial = _serial;
 
             FTDI.FT_STATUS status = 0;
@@ -40,17 +40,17 @@ namespace ProximityHandler.ProxOutputters
 
                     status = ftdi.OpenBySerialNumber(Serial);
 
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetBaudRate(s.BaudRate);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetBaudRate(settings.BaudRate);
 
                     //Set data characteristics - Data bits, Stop bits,Parity
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDataCharacteristics(s.Databits, s.Stopbits, s.Parity);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDataCharacteristics(settings.Databits, settings.Stopbits, settings.Parity);
 
                     //Set flow control
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetFlowControl(s.FlowControl, 0x0, 0x0);
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetLatency(s.Latency);
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetRTS(s.RTS);
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDTR(s.DTR);
-                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetTimeouts(s.Timeout, s.Timeout);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetFlowControl(settings.FlowControl, 0x0, 0x0);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetLatency(settings.Latency);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetRTS(settings.RTS);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetDTR(settings.DTR);
+                    if (status == FTDI.FT_STATUS.FT_OK) status = ftdi.SetTimeouts(settings.Timeout, settings.Timeout);
                 }
             }
             catch (Exception e)
@@ -263,9 +263,9 @@ namespace ProximityHandler.ProxOutputters
             {
                 lock (locker)
                 {
-                    ftdi.Purge(s.Purge);
+                    ftdi.Purge(settings.Purge);
 
-                    ftdi.SetBaudRate(s.BaudBreakRate);
+                    ftdi.SetBaudRate(settings.BaudBreakRate);
                     ftdi.Write(b, 1, ref n);
 
                     sw.Start();
@@ -273,7 +273,7 @@ namespace ProximityHandler.ProxOutputters
                     { }while(sw.Elapsed.TotalMilliseconds < 0.4);
                     sw.Stop();
 
-                    ftdi.SetBaudRate(s.BaudRate);
+                    ftdi.SetBaudRate(settings.BaudRate);
                 }
             }
             catch (Exception e)
