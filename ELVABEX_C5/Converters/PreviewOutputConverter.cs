@@ -13,7 +13,7 @@ namespace SelneTra.Converters
     {
         private object CalcOutput(ObservableCollection<DMXOutput> deviceOutput)
         {
-            GradientStopCollection renderTransformCollection = new GradientStopCollection();
+            GradientStopCollection gradientStops = new GradientStopCollection();
             try
             {
                 foreach (DMXOutput item in deviceOutput)
@@ -23,14 +23,14 @@ namespace SelneTra.Converters
                         object converter_result = new ColorFromDMXConverter().Convert(new object[] { item[0], item[1], item[2] }, null, null, null);
                         if (converter_result is SolidColorBrush)
                         {
-                            renderTransformCollection.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
+                            gradientStops.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
                         }
                         if (deviceOutput.IndexOf(item) == deviceOutput.Count - 1)
                         {
                             converter_result = new ColorFromDMXConverter().Convert(new object[] { deviceOutput.FirstOrDefault()[0], deviceOutput.FirstOrDefault()[1], deviceOutput.FirstOrDefault()[2] }, null, null, null);
                             if (converter_result is SolidColorBrush)
                             {
-                                renderTransformCollection.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1));
+                                gradientStops.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1));
                             }
                         }
                     }
@@ -39,23 +39,23 @@ namespace SelneTra.Converters
                         object converter_result = new CTCFromDMXConverter().Convert(new object[] { item[1], item[0] }, null, null, null);
                         if (converter_result is SolidColorBrush)
                         {
-                            renderTransformCollection.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
+                            gradientStops.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
                         }
                         if (deviceOutput.IndexOf(item) == deviceOutput.Count - 1)
                         {
                             converter_result = new CTCFromDMXConverter().Convert(new object[] { deviceOutput.FirstOrDefault()[1], deviceOutput.FirstOrDefault()[0] }, null, null, null);
                             if (converter_result is SolidColorBrush)
                             {
-                                renderTransformCollection.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1));
+                                gradientStops.Add(new GradientStop((converter_result as SolidColorBrush).Color, 1));
                             }
                         }
                     }
                     else if (item.Channels == 1)
                     {
-                        renderTransformCollection.Add(new GradientStop(Color.FromRgb(item[0], item[0], item[0]), 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
+                        gradientStops.Add(new GradientStop(Color.FromRgb(item[0], item[0], item[0]), 1 / (double)deviceOutput.Count * deviceOutput.IndexOf(item)));
                         if (deviceOutput.IndexOf(item) == deviceOutput.Count - 1)
                         {
-                            renderTransformCollection.Add(new GradientStop(Color.FromRgb(deviceOutput.FirstOrDefault()[0], deviceOutput.FirstOrDefault()[0], deviceOutput.FirstOrDefault()[0]), 1));
+                            gradientStops.Add(new GradientStop(Color.FromRgb(deviceOutput.FirstOrDefault()[0], deviceOutput.FirstOrDefault()[0], deviceOutput.FirstOrDefault()[0]), 1));
                         }
                     }
                 }
@@ -65,7 +65,7 @@ namespace SelneTra.Converters
                 ErrorLog.Instance.Log("PreviewOutputConverter CalcOutput" + ex, false);
             }
 
-            return new LinearGradientBrush(renderTransformCollection, 0);
+            return new LinearGradientBrush(gradientStops, 0);
         }
 
         #region IMultiValueConverter Members
@@ -73,7 +73,7 @@ namespace SelneTra.Converters
         public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
         {
 
-            GradientStopCollection renderTransformCollection = new GradientStopCollection();
+            GradientStopCollection gradientStops = new GradientStopCollection();
             try
             {
                 if (value[0] is Device && value[1] is iDay && parameter is string)
@@ -165,7 +165,7 @@ namespace SelneTra.Converters
                 ErrorLog.Instance.Log("PreviewOutputConverter" + ex, false);
             }
 
-            return new LinearGradientBrush(renderTransformCollection, 0);
+            return new LinearGradientBrush(gradientStops, 0);
         }
 
         public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)

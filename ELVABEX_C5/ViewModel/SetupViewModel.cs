@@ -37,18 +37,18 @@ namespace SelneTra.ViewModel
 
                                         if (result == MessageBoxResult.Yes)
                                         {
-                                            System.Windows.Forms.SaveFileDialog ofd = new System.Windows.Forms.SaveFileDialog();
+                                            System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog();
 
-                                            ofd.Filter = "ELVABEX Save Files (*.c5sgm)|*.c5sgm";
-                                            ofd.InitialDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ELVABEX\\ELVABEX C5\\Shops");
+                                            sfd.Filter = "ELVABEX Save Files (*.c5sgm)|*.c5sgm";
+                                            sfd.InitialDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ELVABEX\\ELVABEX C5\\Shops");
 
-                                            if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                                            if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                                             {
-                                                if (ofd.FileName != null)
+                                                if (sfd.FileName != null)
                                                 {
-                                                    var filePath = ofd.FileName.Substring(0, ofd.FileName.LastIndexOf('\\') + 1);
+                                                    var filePath = sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('\\') + 1);
 
-                                                    var fileName = ofd.FileName.Substring(ofd.FileName.LastIndexOf('\\') + 1);
+                                                    var fileName = sfd.FileName.Substring(sfd.FileName.LastIndexOf('\\') + 1);
 
                                                     BinarySerializer.Instance.Serialize<Shop>(filePath, fileName, Settings.Instance.CurrentShop);
 

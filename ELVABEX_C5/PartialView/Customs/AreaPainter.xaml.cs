@@ -32,42 +32,42 @@ namespace SelneTra.PartialView.Customs
         {
             if (((AreaPainter)d).SelectedArea != null && value != null)
             {
-                foreach (UIElement Path in ((AreaPainter)d).PaintCanvas.Children)
+                foreach (UIElement Child in ((AreaPainter)d).PaintCanvas.Children)
                 {
-                    if (Path is Path)
+                    if (Child is Path)
                     {
-                        if ((Path as Path).Data.Equals(((AreaPainter)d).SelectedArea.Data))
+                        if ((Child as Path).Data.Equals(((AreaPainter)d).SelectedArea.Data))
                         {
-                            (Path as Path).Stroke = new SolidColorBrush(Colors.Black);
-                            (Path as Path).Fill = new SolidColorBrush(Colors.White);
+                            (Child as Path).Stroke = new SolidColorBrush(Colors.Black);
+                            (Child as Path).Fill = new SolidColorBrush(Colors.White);
                         }
-                        else if ((Path as Path).Data.Equals((value as Area).Data))
+                        else if ((Child as Path).Data.Equals((value as Area).Data))
                         {
-                            (Path as Path).Stroke = new SolidColorBrush(Colors.Red);
-                            (Path as Path).Fill = new SolidColorBrush(Color.FromRgb(235, 235, 235));
+                            (Child as Path).Stroke = new SolidColorBrush(Colors.Red);
+                            (Child as Path).Fill = new SolidColorBrush(Color.FromRgb(235, 235, 235));
                         }
                     }
                 }
             }
             else if (((AreaPainter)d).SelectedArea != null)
             {
-                foreach (UIElement Path in ((AreaPainter)d).PaintCanvas.Children)
+                foreach (UIElement Child in ((AreaPainter)d).PaintCanvas.Children)
                 {
-                    if (Path is Path && (Path as Path).Data.Equals(((AreaPainter)d).SelectedArea.Data))
+                    if (Child is Path && (Child as Path).Data.Equals(((AreaPainter)d).SelectedArea.Data))
                     {
-                        (Path as Path).Stroke = new SolidColorBrush(Colors.Black);
-                        (Path as Path).Fill = new SolidColorBrush(Colors.White);
+                        (Child as Path).Stroke = new SolidColorBrush(Colors.Black);
+                        (Child as Path).Fill = new SolidColorBrush(Colors.White);
                     }
                 }
             }
             else if (value != null)
             {
-                foreach (UIElement Path in ((AreaPainter)d).PaintCanvas.Children)
+                foreach (UIElement Child in ((AreaPainter)d).PaintCanvas.Children)
                 {
-                    if (Path is Path && (Path as Path).Data.Equals((value as Area).Data))
+                    if (Child is Path && (Child as Path).Data.Equals((value as Area).Data))
                     {
-                        (Path as Path).Stroke = new SolidColorBrush(Colors.Red);
-                        (Path as Path).Fill = new SolidColorBrush(Color.FromRgb(235, 235, 235));
+                        (Child as Path).Stroke = new SolidColorBrush(Colors.Red);
+                        (Child as Path).Fill = new SolidColorBrush(Color.FromRgb(235, 235, 235));
                     }
                 }
             }

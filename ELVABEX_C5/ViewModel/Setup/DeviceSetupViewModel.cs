@@ -571,9 +571,9 @@ namespace SelneTra.ViewModel.Setup
                     {
                         var name = ((DeviceAttributes) attrs[0]).Name + " #" +
                                    (CurShop.DeviceCollection.Count(d => d.Type.Equals(SelectedType)) + 1);
-                        var menu = CurShop.DeviceCollection.FirstOrDefault(d => d.Name.Equals(name));
+                        var existing = CurShop.DeviceCollection.FirstOrDefault(d => d.Name.Equals(name));
 
-                        if (menu != null)
+                        if (existing != null)
                         {
                             for (var i = 1; i <= CurShop.DeviceCollection.Count(d => d.Type.Equals(SelectedType)); i++)
                             {
@@ -617,7 +617,7 @@ namespace SelneTra.ViewModel.Setup
         {
             if (device != null && device.HasDMX)
             {
-                int chanLimit;
+                int channel;
 
                 try
                 {
@@ -626,32 +626,32 @@ namespace SelneTra.ViewModel.Setup
                     {
                         if (!d.ID.Equals(device.ID) && d.DmxAddress > 0)
                         {
-                            for (chanLimit = d.DmxAddress; chanLimit < d.DmxAddress + d.Channels && chanLimit < usedChannels.Length; chanLimit++)
+                            for (channel = d.DmxAddress; channel < d.DmxAddress + d.Channels && channel < usedChannels.Length; channel++)
                             {
-                                usedChannels[chanLimit] = true;
+                                usedChannels[channel] = true;
                             }
                         }
                     }
 
-                    for (int temp = 1; temp < usedChannels.Length; temp++)
+                    for (int address = 1; address < usedChannels.Length; address++)
                     {
-                        if (!usedChannels[temp])
+                        if (!usedChannels[address])
                         {
-                            for (int j = temp; j < temp + device.Channels && j < usedChannels.Length; j++)
+                            for (int j = address; j < address + device.Channels && j < usedChannels.Length; j++)
                             {
                                 if (usedChannels[j])
                                 {
                                     break;
                                 }
-                                if (j == temp + device.Channels - 1)
+                                if (j == address + device.Channels - 1)
                                 {
-                                    SelectedDMX = temp;
+                                    SelectedDMX = address;
                                     return;
                                 }
                             }
                         }
                     }
-                    var tempUniverses =
+                    var usedUniverses =
                         CurShop.DeviceCollection
                             .Where(
                                 d =>
@@ -659,36 +659,36 @@ namespace SelneTra.ViewModel.Setup
                                     d.Universe != SelectedUniverse)
                             .Select(s => s.Universe).Distinct();
 
-                    if (tempUniverses.Count() > 0)
+                    if (usedUniverses.Count() > 0)
                     {
-                        foreach (byte universe in tempUniverses)
+                        foreach (byte universe in usedUniverses)
                         {
                             usedChannels = new bool[513];
                             foreach (var d in CurShop.DeviceCollection.Where(d => d.Universe == universe))
                             {
                                 if (!d.ID.Equals(device.ID) && d.DmxAddress > 0)
                                 {
-                                    for (chanLimit = d.DmxAddress; chanLimit < d.DmxAddress + d.Channels && chanLimit < usedChannels.Length; chanLimit++)
+                                    for (channel = d.DmxAddress; channel < d.DmxAddress + d.Channels && channel < usedChannels.Length; channel++)
                                     {
-                                        usedChannels[chanLimit] = true;
+                                        usedChannels[channel] = true;
                                     }
                                 }
                             }
 
-                            for (int temp = 1; temp < usedChannels.Length; temp++)
+                            for (int address = 1; address < usedChannels.Length; address++)
                             {
-                                if (!usedChannels[temp])
+                                if (!usedChannels[address])
                                 {
-                                    for (int j = temp; j < temp + device.Channels && j < usedChannels.Length; j++)
+                                    for (int j = address; j < address + device.Channels && j < usedChannels.Length; j++)
                                     {
                                         if (usedChannels[j])
                                         {
                                             break;
                                         }
-                                        if (j == temp + device.Channels - 1)
+                                        if (j == address + device.Channels - 1)
                                         {
                                             SelectedUniverse = universe;
-                                            SelectedDMX = temp;
+                                            SelectedDMX = address;
                                             return;
                                         }
                                     }
@@ -697,10 +697,10 @@ namespace SelneTra.ViewModel.Setup
                         }
                     }
 
-                    tempUniverses = tempUniverses.Concat(new[] { SelectedUniverse }).ToList();
+                    usedUniverses = usedUniverses.Concat(new[] { SelectedUniverse }).ToList();
                     for (byte i = 1; i < 255; i++)
                     {
-                        if (!tempUniverses.Contains(i))
+                        if (!usedUniverses.Contains(i))
                         {
                             SelectedUniverse = i;
                             SelectedDMX = 1;
